@@ -59,6 +59,7 @@ namespace BriveVo.VSPlugin
         private DataTable _TaskData;
 
         private delegate void StatusUpdateDelegate(int ival, int imax, string msg);
+        private delegate void WorkItemDelegate(object state);
 
 		private System.Windows.Forms.Button _btnRefreshTasks;
 		private System.Windows.Forms.ProgressBar _StatusProgress;
