@@ -152,6 +152,12 @@ namespace BriveVo.Tests
             Assert.AreEqual("Active", grid.Rows[2].Cells["_TaskStatus"].Value);
             Assert.AreEqual("3.5", TaskFromService("103")["estimate"].InnerText);
             Assert.AreEqual("Active", TaskFromService("103")["status"].InnerText);
+
+            // a post that the service refuses is reported
+            RegistryConfig.SetValue("Password", SolvoTro.XPL.Crypto.Encrypt("wrong"));
+            save.PerformClick();
+            TestHost.Pump(delegate { return _Dialogs.Messages.Count > 1; });
+            Assert.AreEqual("Failed to update that task. Please check the output window for details.", _Dialogs.Messages[1]);
         }
 
         [Test]
@@ -175,6 +181,11 @@ namespace BriveVo.Tests
             string stored = RegistryConfig.GetValue("Password");
             Assert.AreNotEqual("bob1", stored);
             Assert.AreEqual("bob1", SolvoTro.XPL.Crypto.Decrypt(stored));
+
+            // the dialog's placeholder password leaves the stored one alone
+            _Dialogs.Password = null;
+            configure.PerformClick();
+            Assert.AreEqual(stored, RegistryConfig.GetValue("Password"));
         }
     }
 }

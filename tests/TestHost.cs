@@ -105,7 +105,7 @@ namespace BriveVo.Tests
     // Dialogs: answers the add-in's modal boxes from a timer, so that none of them hangs a test
     public class Dialogs : IDisposable
     {
-        // what the Configure dialog is given before OK
+        // what the Configure dialog is given before OK; no password leaves the dialog's placeholder
         public string Username;
         public string Password;
 
@@ -131,7 +131,10 @@ namespace BriveVo.Tests
                 if (configure != null)
                 {
                     configure.Username = Username;
-                    configure.Password = Password;
+                    if (Password != null)
+                    {
+                        configure.Password = Password;
+                    }
                     configure.AcceptButton.PerformClick();
                 }
                 else if (form.GetType().Name == "MessageBoxForm")
