@@ -150,8 +150,9 @@ namespace BriveVo.Tests
             save.PerformClick();
             Assert.AreEqual("3.5", grid.Rows[2].Cells["_TaskEstimate"].Value);
             Assert.AreEqual("Active", grid.Rows[2].Cells["_TaskStatus"].Value);
-            Assert.AreEqual("3.5", TaskFromService("103")["estimate"].InnerText);
-            Assert.AreEqual("Active", TaskFromService("103")["status"].InnerText);
+            XmlNode saved = TaskFromService("103");
+            Assert.AreEqual("3.5", saved["estimate"].InnerText);
+            Assert.AreEqual("Active", saved["status"].InnerText);
 
             // a post that the service refuses is reported
             RegistryConfig.SetValue("Password", SolvoTro.XPL.Crypto.Encrypt("wrong"));
