@@ -25,6 +25,9 @@ namespace BriveVo.Tests
             int port = TestHost.FreePort();
             _Service = TestHost.StartService(port);
             _ServiceUrl = String.Format("http://127.0.0.1:{0}/", port);
+
+            // as under the debugger, a worker thread that touches a window throws
+            Control.CheckForIllegalCrossThreadCalls = true;
         }
 
         [OneTimeTearDown]
@@ -42,6 +45,10 @@ namespace BriveVo.Tests
         [TearDown]
         public void Close()
         {
+            // let a request still on its way reach the window before it closes
+            DateTime end = DateTime.Now.AddSeconds(0.5);
+            TestHost.Pump(delegate { return DateTime.Now > end; });
+
             _Dialogs.Dispose();
             if (_Form != null)
             {
@@ -106,6 +113,14 @@ namespace BriveVo.Tests
                 shown += " " + row.Cells["_TaskID"].Value;
             }
             Assert.AreEqual(ids, shown.Trim());
+
+            // Refresh Tasks fills the grid that already shows them again
+            ProgressBar progress = TestHost.Find<ProgressBar>(control, "_StatusProgress");
+            TestHost.Pump(delegate { return !progress.Visible; });
+            TestHost.Find<Button>(control, "_btnRefreshTasks").PerformClick();
+            TestHost.Pump(delegate { return !progress.Visible; });
+            CollectionAssert.IsEmpty(_Dialogs.Messages);
+            Assert.AreEqual(ids.Split(' ').Length, grid.Rows.Count);
             CollectionAssert.AreEqual(new string[] { "Active", "Completed", "Proposed" }, TestHost.Find<ComboBox>(control, "_TaskEditStatus").Items);
         }
 
@@ -168,25 +183,32 @@ namespace BriveVo.Tests
             ComboBox projects = TestHost.Find<ComboBox>(control, "_ProjectList");
             Button configure = TestHost.Find<Button>(control, "_ConfigureBtn");
 
-            _Dialogs.Username = "alice";
+            _Dialogs.Username = "carol";
             _Dialogs.Password = "wrong";
             configure.PerformClick();
             TestHost.Pump(delegate { return _Dialogs.Messages.Count > 0; });
             Assert.AreEqual("The login credentials you provided are not valid.", _Dialogs.Messages[0]);
             Assert.AreEqual(0, projects.Items.Count);
 
-            _Dialogs.Username = "bob";
-            _Dialogs.Password = "bob1";
+            // a password that a query string would split goes through whole
+            _Dialogs.Username = "alice";
+            _Dialogs.Password = "alice+1&#";
             configure.PerformClick();
             TestHost.Pump(delegate { return projects.Items.Count == 2; });
             string stored = RegistryConfig.GetValue("Password");
-            Assert.AreNotEqual("bob1", stored);
-            Assert.AreEqual("bob1", SolvoTro.XPL.Crypto.Decrypt(stored));
+            Assert.AreNotEqual("alice+1&#", stored);
+            Assert.AreEqual("alice+1&#", SolvoTro.XPL.Crypto.Decrypt(stored));
 
             // the dialog's placeholder password leaves the stored one alone
             _Dialogs.Password = null;
             configure.PerformClick();
             Assert.AreEqual(stored, RegistryConfig.GetValue("Password"));
+
+            // a cleared service URL fails as a login does
+            _Dialogs.ServiceUrl = "";
+            configure.PerformClick();
+            TestHost.Pump(delegate { return _Dialogs.Messages.Count > 1; });
+            Assert.AreEqual("The login credentials you provided are not valid.", _Dialogs.Messages[1]);
         }
     }
 }

@@ -105,7 +105,8 @@ namespace BriveVo.Tests
     // Dialogs: answers the add-in's modal boxes from a timer, so that none of them hangs a test
     public class Dialogs : IDisposable
     {
-        // what the Configure dialog is given before OK; no password leaves the dialog's placeholder
+        // what the Configure dialog is given before OK; no password leaves the dialog's placeholder, no URL the stored one
+        public string ServiceUrl;
         public string Username;
         public string Password;
 
@@ -130,6 +131,10 @@ namespace BriveVo.Tests
                 ConfigureForm configure = form as ConfigureForm;
                 if (configure != null)
                 {
+                    if (ServiceUrl != null)
+                    {
+                        configure.ServiceUrl = ServiceUrl;
+                    }
                     configure.Username = Username;
                     if (Password != null)
                     {

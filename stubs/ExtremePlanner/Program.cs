@@ -46,7 +46,8 @@ namespace ExtremePlanner
                 switch (context.Request.Method + " " + context.Request.Path)
                 {
                     case "GET /api/_login.jsp":
-                        context.Response.Headers["Set-Cookie"] = String.Format("EPSESSIONID={0}; Path=/", Guid.NewGuid().ToString("N"));
+                        // marked HttpOnly, as a JSP server marks its session cookie
+                        context.Response.Headers["Set-Cookie"] = String.Format("EPSESSIONID={0}; Path=/; HttpOnly", Guid.NewGuid().ToString("N"));
                         return Task.CompletedTask;
 
                     case "GET /api/get_projects.jsp":

@@ -60,6 +60,7 @@ namespace BriveVo.VSPlugin
 
         private delegate void StatusUpdateDelegate(int ival, int imax, string msg);
         private delegate void WorkItemDelegate(object state);
+        private delegate DataTable ReadTasksDelegate(XmlTextReader xt);
 
 		private System.Windows.Forms.Button _btnRefreshTasks;
 		private System.Windows.Forms.ProgressBar _StatusProgress;
@@ -701,6 +702,12 @@ namespace BriveVo.VSPlugin
         //
         internal DataTable ReadTasks(XmlTextReader xt)
         {
+            // the task view is bound to our table, so invoke back to the parent thread
+            if (InvokeRequired)
+            {
+                return (DataTable)this.Invoke(new ReadTasksDelegate(ReadTasks), new object[] { xt });
+            }
+
             try
             {
                 // clear our cached status state
@@ -896,9 +903,9 @@ namespace BriveVo.VSPlugin
             string url = ServiceUrl;
 
             // add a trailing '/' if we don't have one
-            if (url[url.Length - 1] != '/') url += "/";
+            if (url != null && url.Length > 0 && url[url.Length - 1] != '/') url += "/";
 
-            url = String.Format("{0}api/_login.jsp?user={1}&pwd={2}", url, LoginName, Password);
+            url = String.Format("{0}api/_login.jsp?user={1}&pwd={2}", url, WebUtility.UrlEncode(LoginName), WebUtility.UrlEncode(Password));
             try
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
@@ -925,6 +932,9 @@ namespace BriveVo.VSPlugin
                     // parse out our cookie components (i.e. cookie=value; path=/folder; domain=.example.com)
                     foreach (string s in ss)
                     {
+                        // flags such as HttpOnly carry no value, and we don't use them
+                        if (s.IndexOf('=') < 0) continue;
+
                         string key = s.Substring(0, s.IndexOf('=')).Trim();
                         string val = s.Substring(s.IndexOf('=') + 1).Trim();
 
@@ -1114,7 +1124,7 @@ namespace BriveVo.VSPlugin
 			try
 			{
                 // build our URL to hit the service
-                serviceUrl = String.Format("{0}api/get_projects.jsp?user={1}&pwd={2}", baseUrl, this.LoginName, this.Password);
+                serviceUrl = String.Format("{0}api/get_projects.jsp?user={1}&pwd={2}", baseUrl, WebUtility.UrlEncode(this.LoginName), WebUtility.UrlEncode(this.Password));
 
                 // connect via HTTP GET and get the response stream for parsing
                 HttpWebRequest webreq = (HttpWebRequest)HttpWebRequest.Create(serviceUrl);
@@ -1186,8 +1196,10 @@ namespace BriveVo.VSPlugin
                             return;
                         }
 
-                        // clear our table data
-                        if(_TaskData != null)
+                        // clear our table data (in the parent thread, as the task view is bound to it)
+                        if(_TaskData != null && InvokeRequired)
+                            this.Invoke(new MethodInvoker(_TaskData.Rows.Clear));
+                        else if(_TaskData != null)
                             _TaskData.Rows.Clear();
 
                         // we have something - get it going into the UI - we need
@@ -1250,7 +1262,7 @@ namespace BriveVo.VSPlugin
                     ProjectListItem project = (ProjectListItem)_Projects[index];
 
                     // build our URL to hit the service
-                    serviceUrl = String.Format("{0}api/get_tasks.jsp?projectId={1}&user={2}&pwd={3}", baseUrl, project.ID, this.LoginName, this.Password);
+                    serviceUrl = String.Format("{0}api/get_tasks.jsp?projectId={1}&user={2}&pwd={3}", baseUrl, project.ID, WebUtility.UrlEncode(this.LoginName), WebUtility.UrlEncode(this.Password));
 
                     // append our filter parameters
                     if (TasksFilter == "My Tasks Only")
@@ -1573,8 +1585,8 @@ namespace BriveVo.VSPlugin
 									serviceUrl = String.Format("{0}api/update_task.jsp?taskId={1}&user={2}&pwd={3}&estimated={4}&completed={5}&status={6}", 
 										baseUrl, 
 										item.ID, 
-										this.LoginName,
-										this.Password,
+										WebUtility.UrlEncode(this.LoginName),
+										WebUtility.UrlEncode(this.Password),
 										_TaskEditEstimate.Text,
 										_TaskEditCompleted.Text,
 										stateId);
