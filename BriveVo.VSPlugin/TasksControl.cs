@@ -473,7 +473,7 @@ namespace BriveVo.VSPlugin
             {
                 try
                 {
-                    return (string)RegistryConfig.GetValue("ServiceUrl");
+                    return RegistryConfig.GetValue("ServiceUrl");
                 }
                 catch (Exception)
                 {
@@ -495,7 +495,7 @@ namespace BriveVo.VSPlugin
             {
                 try
                 {
-                    return (string)RegistryConfig.GetValue("Username");
+                    return RegistryConfig.GetValue("Username");
                 }
                 catch (Exception)
                 {
@@ -517,7 +517,7 @@ namespace BriveVo.VSPlugin
             {
                 try
                 {
-                    return (string)RegistryConfig.GetValue("TaskDisplay");
+                    return RegistryConfig.GetValue("TaskDisplay");
                 }
                 catch (Exception)
                 {
@@ -539,7 +539,7 @@ namespace BriveVo.VSPlugin
             {
                 try
                 {
-                    return (string)RegistryConfig.GetValue("LastProject");
+                    return RegistryConfig.GetValue("LastProject");
                 }
                 catch (Exception)
                 {
@@ -568,7 +568,7 @@ namespace BriveVo.VSPlugin
             {
                 try
                 {
-                    string encryptedPassword = (string)RegistryConfig.GetValue("Password");
+                    string encryptedPassword = RegistryConfig.GetValue("Password");
                     if (encryptedPassword != null)
                     {
                         return SolvoTro.XPL.Crypto.Decrypt(encryptedPassword);
@@ -649,7 +649,7 @@ namespace BriveVo.VSPlugin
                             bool found = false;
                             for (int i = 0; i < _Projects.Count; i++)
                             {
-                                ProjectListItem p = (ProjectListItem)_Projects[i];
+                                ProjectListItem p = _Projects[i];
                                 if (p.ID == projectID)
                                 {
                                     p.Name = projectName;
@@ -762,7 +762,7 @@ namespace BriveVo.VSPlugin
                 }
 
                 // get a reference to our table object for faster performance
-                DataTable table = (DataTable)_TaskData;
+                DataTable table = _TaskData;
 
                 while (xt.Read())
                 {
@@ -1019,7 +1019,7 @@ namespace BriveVo.VSPlugin
             // populate the list
             for (int i = 0; i < _Projects.Count; i++)
 			{
-                ProjectListItem p = (ProjectListItem)_Projects[i];
+                ProjectListItem p = _Projects[i];
 				_ProjectList.Items.Add(p.Name);
 			}
 
@@ -1259,7 +1259,7 @@ namespace BriveVo.VSPlugin
                 {
                     // get our currently selected project
                     int index = _ProjectList.SelectedIndex;
-                    ProjectListItem project = (ProjectListItem)_Projects[index];
+                    ProjectListItem project = _Projects[index];
 
                     // build our URL to hit the service
                     serviceUrl = String.Format("{0}api/get_tasks.jsp?projectId={1}&user={2}&pwd={3}", baseUrl, project.ID, WebUtility.UrlEncode(this.LoginName), WebUtility.UrlEncode(this.Password));
@@ -1327,7 +1327,7 @@ namespace BriveVo.VSPlugin
                         if (_Tasks.ContainsKey(id))
                         {
                             // get the item so we can get the data
-                            EPTaskItem item = (EPTaskItem)_Tasks[id];
+                            EPTaskItem item = _Tasks[id];
                             if (item != null)
                             {
                                 // tag line description
@@ -1434,8 +1434,7 @@ namespace BriveVo.VSPlugin
             // if we can't, invoke back to the parent thread
             if (InvokeRequired)
             {
-                WorkItemDelegate w = new WorkItemDelegate(DoConfigurationChanged);
-                this.Invoke(w, new object[] { state });
+                this.Invoke(new WorkItemDelegate(DoConfigurationChanged), new object[] { state });
                 return;
             }
 
@@ -1526,7 +1525,7 @@ namespace BriveVo.VSPlugin
 			{
                 try
                 {
-                    decimal completed = decimal.Parse(_TaskEditCompleted.Text);
+                    decimal.Parse(_TaskEditCompleted.Text);
                 }
                 catch (Exception)
                 {
@@ -1536,7 +1535,7 @@ namespace BriveVo.VSPlugin
 
                 try
                 {
-                    decimal estimate = decimal.Parse(_TaskEditEstimate.Text);
+                    decimal.Parse(_TaskEditEstimate.Text);
                 }
                 catch (Exception)
                 {
@@ -1558,7 +1557,7 @@ namespace BriveVo.VSPlugin
                         if (_Tasks.ContainsKey(id))
 						{
 							// get the item we can update
-                            EPTaskItem item = (EPTaskItem)_Tasks[id];
+                            EPTaskItem item = _Tasks[id];
 							if (item != null)
 							{
 								// get our ServiceUrl
@@ -1671,7 +1670,7 @@ namespace BriveVo.VSPlugin
                 string id = (string)row.Cells["_TaskID"].Value;
                 if (_Tasks.ContainsKey(id))
                 {
-                    EPTaskItem taskItem = (EPTaskItem)_Tasks[id];
+                    EPTaskItem taskItem = _Tasks[id];
                     if (taskItem != null)
                     {
                         if (taskItem.Description != null && taskItem.Description.Length > 0)
@@ -1697,7 +1696,7 @@ namespace BriveVo.VSPlugin
                     string id = (string)row.Cells["_TaskID"].Value;
                     if (id != null && _Tasks.ContainsKey(id))
                     {
-                        EPTaskItem taskItem = (EPTaskItem)_Tasks[id];
+                        EPTaskItem taskItem = _Tasks[id];
                         if (taskItem != null)
                         {
                             DataGridViewCell cell = _TaskView.Rows[e.RowIndex].Cells[e.ColumnIndex];
