@@ -1196,12 +1196,6 @@ namespace BriveVo.VSPlugin
                             return;
                         }
 
-                        // clear our table data (in the parent thread, as the task view is bound to it)
-                        if(_TaskData != null && InvokeRequired)
-                            this.Invoke(new MethodInvoker(_TaskData.Rows.Clear));
-                        else if(_TaskData != null)
-                            _TaskData.Rows.Clear();
-
                         // we have something - get it going into the UI - we need
                         // to do better error checking here!
                         ReadTasks(new XmlTextReader(webres.GetResponseStream()));
